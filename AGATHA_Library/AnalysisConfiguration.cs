@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace AGATHA_Library
+{
+    /// <summary>
+    /// An analysis configuration: the file parameters of each analysis step, and the workflows
+    /// the configuration offers.
+    /// </summary>
+    public interface IAnalysisConfiguration
+    {
+        /// <summary>
+        /// Gets or sets the configuration name.
+        /// </summary>
+        string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the full path of the configuration file.
+        /// </summary>
+        string ConfigPath { get; set; }
+
+        /// <summary>
+        /// Gets a value indicating whether this is a default configuration of an array package.
+        /// </summary>
+        bool IsDefault { get; }
+
+        /// <summary>
+        /// Gets the analysis steps.
+        /// </summary>
+        List<Step> Steps { get; }
+
+        /// <summary>
+        /// Gets the workflows the configuration offers; null when it lists none.
+        /// </summary>
+        IEnumerable<AnalysisWorkflow> Workflows { get; }
+
+        /// <summary>
+        /// Gets a deep copy of the configuration.
+        /// </summary>
+        IAnalysisConfiguration Clone();
+    }
+
+    /// <summary>
+    /// An analysis configuration file (<c>.analysis_settings</c>), written by XmlSerializer of this
+    /// class:
+    /// <code>
+    /// &lt;AnalysisConfiguration&gt;
+    ///   &lt;Steps&gt;
+    ///     &lt;Step Name="..." Display="..." Visible="true"&gt;
+    ///       &lt;WorkflowKeys&gt;&lt;Key&gt;workflow name&lt;/Key&gt;&lt;/WorkflowKeys&gt;
+    ///       &lt;AnalysisFiles&gt;&lt;File Name="..." Display="..." FileName="..." ... /&gt;&lt;/AnalysisFiles&gt;
+    ///     &lt;/Step&gt;
+    ///   &lt;/Steps&gt;
+    ///   &lt;Workflows&gt;&lt;Workflow WorkflowName="..." DisplayName="..." ... /&gt;&lt;/Workflows&gt;
+    /// &lt;/AnalysisConfiguration&gt;
+    /// </code>
+    /// Name (the file name without extension), ConfigPath and IsDefault are not stored. A file value
+    /// that is a bare file name is relative to the array package folder. The template of an array
+    /// package (see <see cref="CreateBlankAnalysisConfiguration"/>) is its first
+    /// <c>.analysis_settings</c> file by file name (ignoring case).
+    /// </summary>
+    [XmlRoot("AnalysisConfiguration")]
+    public class AnalysisConfiguration : IAnalysisConfiguration
+    {
+        private const string FileExtension = ".analysis_settings";
+        private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(AnalysisConfiguration));
+
+        /// <summary>
+        /// Gets or sets the configuration name.
+        /// </summary>
+        [XmlIgnore]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the full path of the configuration file.
+        /// </summary>
+        [XmlIgnore]
+        public string ConfigPath { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether this is a default configuration of an array
+        /// package.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsDefault { get; set; }
+
+        /// <summary>
+        /// Gets the analysis steps.
+        /// </summary>
+        [XmlArrayItem("Step")]
+        public List<Step> Steps { get; private set; } = new List<Step>();
+
+        /// <summary>
+        /// Gets or sets the workflows the configuration offers; null when it lists none.
+        /// </summary>
+        [XmlArrayItem("Workflow")]
+        public List<AnalysisWorkflow> Workflows { get; set; }
+
+        IEnumerable<AnalysisWorkflow> IAnalysisConfiguration.Workflows => Workflows;
+
+        /// <summary>
+        /// Gets a deep copy of the configuration.
+        /// </summary>
+        public IAnalysisConfiguration Clone()
+        {
+            AnalysisConfiguration clone;
+            using (var text = new StringWriter())
+            {
+                _serializer.Serialize(text, this);
+                using (var reader = new StringReader(text.ToString()))
+                {
+                    clone = (AnalysisConfiguration)_serializer.Deserialize(reader);
+                }
+            }
+
+            clone.ClearEmptyLists();
+            clone.Name = Name;
+            clone.ConfigPath = ConfigPath;
+            clone.IsDefault = IsDefault;
+            return clone;
+        }
+
+        /// <summary>
+        /// XmlSerializer reads a list the file leaves out as an empty list; Workflows and the steps'
+        /// WorkflowKeys are null when the file lists none.
+        /// </summary>
+        private void ClearEmptyLists()
+        {
+            if (Workflows?.Count == 0)
+                Workflows = null;
+            foreach (var step in Steps.Where(s => s.WorkflowKeys?.Count == 0))
+            {
+                step.WorkflowKeys = null;
+            }
+        }
+
+        /// <summary>
+        /// Reads an analysis configuration file. Returns false when the file is missing or is not
+        /// an analysis configuration.
+        /// </summary>
+        public static bool TryRead(string filePath, out AnalysisConfiguration config)
+        {
+            config = null;
+            if (!File.Exists(filePath))
+                return false;
+
+            try
+            {
+                using (var stream = File.OpenRead(filePath))
+                {
+                    config = (AnalysisConfiguration)_serializer.Deserialize(stream);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
+            {
+                return false;
+            }
+
+            config.ClearEmptyLists();
+            config.Name = Path.GetFileNameWithoutExtension(filePath);
+            config.ConfigPath = Path.GetFullPath(filePath);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the configuration to <paramref name="filePath"/>; a file value in the array
+        /// package folder <paramref name="arrayTypePath"/> is written as a bare file name.
+        /// </summary>
+        public static void SaveConfiguration(AnalysisConfiguration config, string filePath, string arrayTypePath)
+        {
+            var copy = (AnalysisConfiguration)config.Clone();
+            var arrayFolder = Path.TrimEndingDirectorySeparator(arrayTypePath);
+            foreach (var file in copy.Steps.SelectMany(s => s.AnalysisFiles))
+            {
+                if (!string.IsNullOrEmpty(file.FileName) &&
+                    string.Equals(Path.GetDirectoryName(file.FileName), arrayFolder, StringComparison.OrdinalIgnoreCase))
+                {
+                    file.FileName = Path.GetFileName(file.FileName);
+                }
+            }
+
+            using (var writer = new StreamWriter(filePath))
+            {
+                _serializer.Serialize(writer, copy);
+            }
+        }
+
+        /// <summary>
+        /// Gets the configuration template of the array package in <paramref name="arrayTypePath"/>
+        /// with every file value cleared: its steps and workflows, and the template's name, with
+        /// ConfigPath set to <paramref name="configPath"/>. Returns null when the package has no
+        /// template. The template is the package's first <c>.analysis_settings</c> file by file name;
+        /// <paramref name="arrayTypeName"/> does not take part in the choice.
+        /// </summary>
+        public static AnalysisConfiguration CreateBlankAnalysisConfiguration(string configPath, string arrayTypeName, string arrayTypePath)
+        {
+            if (!Directory.Exists(arrayTypePath))
+                return null;
+
+            var template = Directory.GetFiles(arrayTypePath, "*" + FileExtension)
+                .OrderBy(f => Path.GetFileName(f), StringComparer.OrdinalIgnoreCase)
+                .FirstOrDefault();
+            if (template == null || !TryRead(template, out AnalysisConfiguration config))
+                return null;
+
+            foreach (var file in config.Steps.SelectMany(s => s.AnalysisFiles))
+            {
+                file.FileName = null;
+            }
+
+            config.ConfigPath = configPath;
+            return config;
+        }
+    }
+}
