@@ -143,21 +143,8 @@ namespace AGATHA_Library
         /// </summary>
         public static bool TryRead(string filePath, out AnalysisConfiguration config)
         {
-            config = null;
-            if (!File.Exists(filePath))
+            if (!XmlFile.TryRead(_serializer, filePath, out config))
                 return false;
-
-            try
-            {
-                using (var stream = File.OpenRead(filePath))
-                {
-                    config = (AnalysisConfiguration)_serializer.Deserialize(stream);
-                }
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
-            {
-                return false;
-            }
 
             config.ClearEmptyLists();
             config.Name = Path.GetFileNameWithoutExtension(filePath);

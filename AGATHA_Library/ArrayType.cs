@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Xml.Serialization;
 
 namespace AGATHA_Library
@@ -84,23 +83,10 @@ namespace AGATHA_Library
         /// </summary>
         public static bool TryRead(string packageFolder, out ArrayType arrayType)
         {
-            arrayType = null;
             var folder = System.IO.Path.TrimEndingDirectorySeparator(System.IO.Path.GetFullPath(packageFolder));
             var descriptor = System.IO.Path.Combine(folder, DescriptorFileName);
-            if (!File.Exists(descriptor))
+            if (!XmlFile.TryRead(_serializer, descriptor, out arrayType))
                 return false;
-
-            try
-            {
-                using (var stream = File.OpenRead(descriptor))
-                {
-                    arrayType = (ArrayType)_serializer.Deserialize(stream);
-                }
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
-            {
-                return false;
-            }
 
             arrayType.PackageName = System.IO.Path.GetFileName(folder);
             arrayType.Path = folder;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -75,21 +74,8 @@ namespace AGATHA_Library
         /// </summary>
         public static bool TryRead(string filePath, out ThresholdConfiguration config)
         {
-            config = null;
-            if (!File.Exists(filePath))
+            if (!XmlFile.TryRead(_serializer, filePath, out config))
                 return false;
-
-            try
-            {
-                using (var stream = File.OpenRead(filePath))
-                {
-                    config = (ThresholdConfiguration)_serializer.Deserialize(stream);
-                }
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
-            {
-                return false;
-            }
 
             // XmlSerializer reads a list the file leaves out as an empty list; a step's WorkflowKeys
             // are null when the file lists none.
