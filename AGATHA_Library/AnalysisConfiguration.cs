@@ -57,7 +57,8 @@ namespace AGATHA_Library
     ///   &lt;Workflows&gt;&lt;Workflow WorkflowName="..." DisplayName="..." ... /&gt;&lt;/Workflows&gt;
     /// &lt;/AnalysisConfiguration&gt;
     /// </code>
-    /// Name (the file name without extension), ConfigPath and IsDefault are not stored. A file value
+    /// Name (the file name without extension), ConfigPath and IsDefault (true for a file in an array
+    /// package folder) are not stored. A file value
     /// that is a bare file name is relative to the array package folder. The template of an array
     /// package (see <see cref="CreateBlankAnalysisConfiguration"/>) is its first
     /// <c>.analysis_settings</c> file by file name (ignoring case).
@@ -138,8 +139,8 @@ namespace AGATHA_Library
         }
 
         /// <summary>
-        /// Reads an analysis configuration file. Returns false when the file is missing or is not
-        /// an analysis configuration.
+        /// Reads an analysis configuration file; one in an array package folder is a default.
+        /// Returns false when the file is missing or is not an analysis configuration.
         /// </summary>
         public static bool TryRead(string filePath, out AnalysisConfiguration config)
         {
@@ -149,6 +150,7 @@ namespace AGATHA_Library
             config.ClearEmptyLists();
             config.Name = Path.GetFileNameWithoutExtension(filePath);
             config.ConfigPath = Path.GetFullPath(filePath);
+            config.IsDefault = ArrayType.TryRead(Path.GetDirectoryName(config.ConfigPath), out _);
             return true;
         }
 

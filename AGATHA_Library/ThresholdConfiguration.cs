@@ -23,8 +23,8 @@ namespace AGATHA_Library
     ///   &lt;/Categories&gt;
     /// &lt;/ThresholdConfiguration&gt;
     /// </code>
-    /// Name (the file name without extension), ConfigPath and IsDefault are not stored. Version is
-    /// required.
+    /// Name (the file name without extension), ConfigPath and IsDefault (true for a file in an array
+    /// package folder) are not stored. Version is required.
     /// </summary>
     [XmlRoot("ThresholdConfiguration")]
     public class ThresholdConfiguration
@@ -69,8 +69,8 @@ namespace AGATHA_Library
         public List<ThresholdStep> Categories { get; private set; } = new List<ThresholdStep>();
 
         /// <summary>
-        /// Reads a threshold configuration file. Returns false when the file is missing or is not a
-        /// threshold configuration.
+        /// Reads a threshold configuration file; one in an array package folder is a default.
+        /// Returns false when the file is missing or is not a threshold configuration.
         /// </summary>
         public static bool TryRead(string filePath, out ThresholdConfiguration config)
         {
@@ -86,6 +86,7 @@ namespace AGATHA_Library
 
             config.Name = Path.GetFileNameWithoutExtension(filePath);
             config.ConfigPath = Path.GetFullPath(filePath);
+            config.IsDefault = ArrayType.TryRead(Path.GetDirectoryName(config.ConfigPath), out _);
             return true;
         }
 

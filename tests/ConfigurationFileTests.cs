@@ -35,7 +35,7 @@ namespace AGATHA_Tests
             AnalysisConfiguration.SaveConfiguration(config, path, arrayFolder + Path.DirectorySeparatorChar);
 
             Assert.True(AnalysisConfiguration.TryRead(path, out var read));
-            Assert.Equal(("mine", path), (read.Name, read.ConfigPath));
+            Assert.Equal(("mine", path, false), (read.Name, read.ConfigPath, read.IsDefault));
             Assert.Equal(new[] { "probeset_genotyping", "cn_processing" }, read.Steps.Select(s => s.Name));
             Assert.Equal(new[] { "probeset_genotyping" }, read.Steps[0].WorkflowKeys);
             Assert.Null(read.Steps[1].WorkflowKeys);
@@ -80,6 +80,8 @@ namespace AGATHA_Tests
 
             // The template is the first .analysis_settings by name, ignoring case.
             Assert.Equal(("a", "x"), (blank.Name, blank.ConfigPath));
+            // A configuration read from a package folder is one of its defaults.
+            Assert.True(AnalysisConfiguration.TryRead(Path.Combine(package, "B.analysis_settings"), out var packageConfig) && packageConfig.IsDefault);
             Assert.Equal(new[] { "probeset_genotyping", "copy_number_discovery" }, blank.Steps.Select(s => s.Name));
             Assert.Equal(new[] { "arg-file", "ps2snp-file" }, blank.Steps[0].AnalysisFiles.Select(f => f.Name));
             Assert.All(blank.Steps.SelectMany(s => s.AnalysisFiles), f => Assert.Null(f.FileName));
