@@ -930,10 +930,8 @@ namespace AGATHA_AnalysisSetup
                     newConfig.Name = CurrentConfiguration?.Name;
 
                     OnSave(newConfig, filePath);
-                    var configPath = Path.GetFileNameWithoutExtension(filePath);
-                    // Stores the bare file name, while Reload compares this setting against
-                    // ConfigPath. SaveProfileSettings stores the config name.
-                    _configService.SetCurrentProfileSetting("last.analysis.config.file", configPath,
+                    // Stores the file path, which Reload compares against ConfigPath.
+                    _configService.SetCurrentProfileSetting("last.analysis.config.file", filePath,
                         CurrentArrayType.PackageName);
 
                     return;
@@ -1182,8 +1180,8 @@ namespace AGATHA_AnalysisSetup
                 }
             }
 
-            // Stores the config name, while Reload compares this setting against ConfigPath.
-            var configPath = CurrentConfiguration?.Name;
+            // Stores the config path, which Reload compares against ConfigPath.
+            var configPath = CurrentConfiguration?.ConfigPath;
             _configService.SetCurrentProfileSetting("last.analysis.config.file", configPath,
                 CurrentArrayType.PackageName);
         }

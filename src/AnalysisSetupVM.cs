@@ -1263,7 +1263,9 @@ namespace AGATHA_AnalysisSetup
 
         protected override FrameworkElement CreateView()
         {
-            return new AnalysisSetupView();
+            var view = new AnalysisSetupView();
+            ShowThresholdSettingsChanged += view.OnShowThresholdSettingsChanged;
+            return view;
         }
 
         protected override void OnDispose()

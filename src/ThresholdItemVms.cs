@@ -216,7 +216,7 @@ namespace AGATHA_AnalysisSetup
                 if (_threshold.Operand == value)
                     return;
                 _threshold.Operand = value;
-                OnPropertyChanged("CurrentOperand");
+                OnPropertyChanged(nameof(Operand));
             }
         }
 
