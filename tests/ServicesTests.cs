@@ -14,10 +14,10 @@ namespace AGATHA_Tests
     /// </summary>
     public class ServicesTests : IDisposable
     {
-        private const string Package = "ExampleArray_r1";
+        private const string Package = ExampleProfile.Package;
 
-        private readonly string _folder = Directory.CreateDirectory(
-            Path.Combine(Path.GetTempPath(), "agatha_tests_" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly ExampleProfile _example = new ExampleProfile();
+        private readonly string _folder;
         private readonly string _repo;
         private readonly string _profile;
         private readonly ConfigurationService _config;
@@ -25,24 +25,11 @@ namespace AGATHA_Tests
 
         public ServicesTests()
         {
-            _repo = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(_repo, "AGATHA.slnx")))
-                _repo = Path.GetDirectoryName(_repo);
-            var library = Path.Combine(_folder, "library");
-            foreach (var file in Directory.GetFiles(Path.Combine(_repo, "stubs", "library"), "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(library, Path.GetRelativePath(Path.Combine(_repo, "stubs", "library"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-
-            _profile = Path.Combine(_folder, "profile");
-            _config = new ConfigurationService(_profile);
-            _config.SetCurrentProfileSetting("folders.library", library);
-            _library = new LibraryService(_config);
+            (_folder, _repo, _profile) = (_example.Folder, _example.Repo, _example.ProfileFolder);
+            (_config, _library) = (_example.Config, _example.Library);
         }
 
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose() => _example.Dispose();
 
         private IWorkflow CreateWorkflow(string batchFolder, List<string> celFiles, WorkflowMode mode, string attributes)
         {

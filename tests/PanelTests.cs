@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AGATHA_AnalysisSetup;
+using AGATHA_Library;
+using AGATHA_Resources;
+using Xunit;
+
+namespace AGATHA_Tests
+{
+    /// <summary>
+    /// The analysis settings and threshold panels on a copy of the example library, sharing their
+    /// array type and workflow values as AnalysisSetupVM shares them.
+    /// </summary>
+    public class PanelTests : IDisposable
+    {
+        private readonly ExampleProfile _example = new ExampleProfile();
+        private readonly RecordingDialogService _dialogs = new RecordingDialogService();
+        private readonly ViewProperty<IArrayType> _arrayType = new ViewProperty<IArrayType>();
+        private readonly ViewProperty<WorkflowMode> _workflow = new ViewProperty<WorkflowMode>();
+        private readonly AnalysisSettingsVM _settings;
+        private readonly ThresholdSettingsVM _thresholds;
+        private IAnalysisConfiguration _appliedConfig;
+
+        public PanelTests()
+        {
+            var suitcase = new ViewProperty<IAnalysisResult>(null);
+            _settings = new AnalysisSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, suitcase, c => _appliedConfig = c);
+            _thresholds = new ThresholdSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, suitcase, false);
+        }
+
+        public void Dispose() => _example.Dispose();
+
+        /// <summary>
+        /// What AnalysisSetupVM.CurrentArrayType does when the user picks an array type.
+        /// </summary>
+        private void ChooseArrayType(string packageName)
+        {
+            var arrayType = _example.Library.GetArrayByPackage(packageName);
+            _workflow.Property = null;
+            _arrayType.Property = arrayType;
+            _settings.CurrentArrayType = arrayType;
+            _settings.Reload();
+            _thresholds.Initializing = true;
+            _thresholds.CurrentArrayType = arrayType;
+        }
+
+        /// <summary>
+        /// What AnalysisSetupVM.CurrentWorkflowMode does with a workflow of the applied
+        /// configuration, or with a legacy workflow when the configuration lists none.
+        /// </summary>
+        private void ChooseWorkflow(string workflowName)
+        {
+            var workflow = _appliedConfig.Workflows?.Single(w => w.WorkflowName == workflowName);
+            _thresholds.Initializing = true;
+            _workflow.Property = new WorkflowMode
+            {
+                WorkflowName = workflowName,
+                DisplayName = workflow?.DisplayName ?? workflowName,
+                ShowThresholdSettings = workflow?.ShowThresholdSettings ?? true,
+                HasWorkflowKeys = workflow != null
+            };
+            _thresholds.Initializing = false;
+        }
+
+        private FileParameterVM Parameter(string name) => _settings.Steps.SelectMany(s => s.Parameters).Single(p => p.Name == name);
+
+        private string[] VisibleSteps<T>(List<StepVM<T>> steps) => steps.Where(s => s.IsVisible).Select(s => s.StepName).ToArray();
+
+        private List<StepVM<ThresholdBaseVm>> LoadDefaultThresholds()
+        {
+            _thresholds.CurrentThreshold = _thresholds.ThresholdConfigurations.Single(c => c.IsDefault);
+            return _thresholds.Steps;
+        }
+
+        private void SaveThresholds(string name, Action<ThresholdConfiguration> edit)
+        {
+            var config = _example.Config.GetAllThresholdConfigs(ExampleProfile.Package).First();
+            edit(config);
+            ThresholdConfiguration.Save(config, Path.Combine(_example.Config.GetProfileThresholdConfigsDir(), name + ".ax_thresholds"));
+        }
+
+        [Fact]
+        public void ChoosingAnArrayType_ListsItsConfigurationsAndBuildsTheSteps()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+
+            Assert.Equal(new[] { "ExampleArray_Default" }, _settings.Configurations.Select(c => c.Item1));
+            Assert.Equal("ExampleArray_Default", _settings.CurrentConfiguration.Name);
+            Assert.Equal(new[] { "probeset_genotyping", "copy_number_discovery", "copynumber_ref_file", "snp_summarisation" },
+                _settings.Steps.Select(s => s.StepName));
+            Assert.Equal("ExampleArray_genotyping.xml", Parameter("arg-file").Value);
+            // The arg-file offers the package's analysis XMLs; the reference file its models, by path.
+            Assert.Equal(new[] { "ExampleArray_cn.xml", "ExampleArray_genotyping.xml" }, Parameter("arg-file").FileNames);
+            Assert.Equal(Path.Combine(_example.LibraryFolder, ExampleProfile.Package, "ExampleArray.cn_models"), Parameter("reference-file").Value);
+            Assert.Empty(VisibleSteps(_settings.Steps));
+            Assert.Equal(4, _appliedConfig.Workflows.Count());
+        }
+
+        [Fact]
+        public void AWorkflow_ShowsItsStepsAndHidesTheOthers_KeyedAndLegacy()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("copy_number_discovery");
+            Assert.Equal(new[] { "copy_number_discovery" }, VisibleSteps(_settings.Steps));
+            Assert.Equal(new[] { "id_cn" }, VisibleSteps(LoadDefaultThresholds()));
+
+            // A saved configuration that lists no workflows and keys no step takes the legacy rules.
+            var legacy = (AnalysisConfiguration)_settings.CurrentConfiguration.Clone();
+            legacy.Workflows = null;
+            legacy.Steps.ForEach(s => s.WorkflowKeys = null);
+            AnalysisConfiguration.SaveConfiguration(legacy, Path.Combine(_example.Config.GetProfileAnalysisConfigsDir(), "Legacy.analysis_settings"),
+                _arrayType.Property.Path);
+            ChooseArrayType(ExampleProfile.Package);
+            _settings.SelectedTuple = _settings.Configurations.Single(c => c.Item1 == "Legacy");
+            Assert.Null(_appliedConfig.Workflows);
+            ChooseWorkflow(WorkflowType.GENOTYPING.ToString());
+            Assert.Equal(new[] { "snp_summarisation" }, VisibleSteps(_settings.Steps));
+        }
+
+        [Fact]
+        public void ChoosingAnArgFile_FillsTheOtherParametersFromItsAnalysisXml()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+            Parameter("arg-file").Value = null;
+            Parameter("ps2snp-file").Value = null;
+            Parameter("snp-priors-input-file").Value = "old priors.txt";
+            Parameter("probeset-ids").Value = "old ids.txt";
+
+            Parameter("arg-file").Value = "ExampleArray_genotyping.xml";
+
+            Assert.Equal("ExampleArray.ps2snp_map.ps", Parameter("ps2snp-file").Value);
+            Assert.Equal("ExampleArray.snp_priors.txt", Parameter("snp-priors-input-file").Value);
+            Assert.Equal("ExampleArray.probeset_ids.txt", Parameter("probeset-ids").Value);
+            Assert.Empty(_dialogs.Messages);
+
+            Parameter("arg-file").Value = "missing.xml";
+            Assert.Contains("missing.xml", _dialogs.Messages.Single());
+        }
+
+        [Fact]
+        public void Verify_RefusesAMissingRequiredValueOfAVisibleStep()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("copy_number_discovery");
+            Parameter("arg-file").Value = null;
+            Assert.True(_settings.Verify(out _));
+
+            Parameter("reference-file").Value = null;
+
+            Assert.False(_settings.Verify(out string message));
+            Assert.Contains("Reference model", message);
+        }
+
+        [Fact]
+        public void AnalysisSettings_RestorePutsTheLoadedValuesBack_AndGetCurrentConfigCarriesTheEdits()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+            Parameter("probeset-ids").Value = "edited ids.txt";
+            Assert.True(_settings.HasChanged);
+
+            var config = _settings.GetCurrentConfig();
+
+            Assert.False(config.IsDefault);
+            Assert.Equal("edited ids.txt", config.Steps[0].AnalysisFiles.Single(f => f.Name == "probeset-ids").FileName);
+            _settings.RestoreCommand.Execute(null);
+            Assert.Equal("ExampleArray.probeset_ids.txt", Parameter("probeset-ids").Value);
+            Assert.False(_settings.HasChanged);
+        }
+
+        [Fact]
+        public void ThresholdPanel_ListsOnlyTheConfigurationsOfTheArrayCategoryAndWorkflow()
+        {
+            SaveThresholds("Other category", c => c.AnalysisCategory = "OtherCN");
+            SaveThresholds("Same category", c => { });
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+            Assert.Equal(new[] { "ExampleArray_Default", "Same category" }, _thresholds.ThresholdConfigurations.Select(c => c.Name));
+
+            // An array of no category lists the configurations of no category whose steps suit
+            // the workflow: keyed steps for a keyed workflow, legacy steps for a legacy one.
+            var plain = Path.Combine(_example.LibraryFolder, "Plain_r1");
+            Directory.CreateDirectory(plain);
+            File.WriteAllText(Path.Combine(plain, "array_type.descriptor"), "<ArrayType ArrayTypeName=\"PlainArray\" DisplayName=\"Plain\" />");
+            File.Copy(Path.Combine(_example.LibraryFolder, ExampleProfile.Package, "ExampleArray_Default.analysis_settings"), Path.Combine(plain, "Plain.analysis_settings"));
+            SaveThresholds("Keyed", c => c.AnalysisCategory = null);
+            SaveThresholds("Legacy", c => { c.AnalysisCategory = null; c.Categories.ForEach(s => s.WorkflowKeys = null); });
+            ChooseArrayType("Plain_r1");
+            ChooseWorkflow("probeset_genotyping");
+            Assert.Equal(new[] { "Keyed" }, _thresholds.ThresholdConfigurations.Select(c => c.Name));
+            _workflow.Property = new WorkflowMode { WorkflowName = WorkflowType.V1GenomicCNWorkflow.ToString() };
+            _thresholds.Reload();
+            Assert.Equal(new[] { "Legacy" }, _thresholds.ThresholdConfigurations.Select(c => c.Name));
+            _thresholds.CurrentThreshold = _thresholds.ThresholdConfigurations.Single();
+            Assert.Equal(new[] { "id_cn" }, VisibleSteps(_thresholds.Steps));
+        }
+
+        [Fact]
+        public void FloatThreshold_RefusesAnOutOfRangeValue_RestoreAndGetCurrentConfig()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+            var callRate = LoadDefaultThresholds()[0].Parameters.OfType<FloatThresholdVm>().Single();
+
+            callRate.CurrentValue = "150";
+
+            Assert.Equal("Value cannot be greater than 100", callRate.ErrorMessage);
+            Assert.False(_thresholds.Verify(out string message));
+            Assert.Equal(callRate.ErrorMessage, message);
+            Assert.Equal("97", _thresholds.GetCurrentConfig().Categories[0].Thresholds[0].Value);
+
+            callRate.CurrentValue = "90.5";
+            Assert.True(_thresholds.Verify(out _));
+            Assert.Equal("90.5", _thresholds.GetCurrentConfig().Categories[0].Thresholds[0].Value);
+            _thresholds.RestoreCommand.Execute(null);
+            Assert.Equal("97", callRate.CurrentValue);
+            Assert.False(_thresholds.HasChanged);
+        }
+
+        /// <summary>
+        /// A dialog service that records the messages shown and answers no.
+        /// </summary>
+        private sealed class RecordingDialogService : IDialogService
+        {
+            public List<string> Messages { get; } = new List<string>();
+            public double Progress { set { } }
+            public bool ShowProgress { set { } }
+
+            public bool ShowMessage(string message, string caption = null, DialogButtons buttons = DialogButtons.Ok, bool isWarning = false)
+            {
+                Messages.Add(message);
+                return false;
+            }
+
+            public bool ShowDialog(string title, object content, DialogButtons buttons = DialogButtons.OkCancel, double width = double.NaN,
+                double height = double.NaN, bool resizable = false, bool centerOnOwner = false, bool topmost = false) => false;
+            public void ShowException(Exception ex) => Messages.Add(ex.Message);
+            public bool ShowSelectFileDialog(string title, string filter, out string path, string initialPath) => (path = null) != null;
+            public bool ShowSelectFileDialog(string title, string[] filters, out string path, string initialPath) => (path = null) != null;
+            public bool ShowSelectFilesDialog(string title, string[] filters, ref string[] paths, ref string initialPath) => false;
+            public bool ShowSelectFolderDialog(string title, out string path, string initialPath = null) => (path = null) != null;
+            public bool ShowSaveFileDialogWithFilter(string title, string filter, string initialPath, out string fileName) => (fileName = null) != null;
+            public void BeginProcess(bool showWaitCursor) { }
+            public void EndProcess(bool showWaitCursor) { }
+        }
+    }
+}
