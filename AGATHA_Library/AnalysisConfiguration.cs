@@ -35,7 +35,7 @@ namespace AGATHA_Library
         /// <summary>
         /// Gets the workflows the configuration offers; null when it lists none.
         /// </summary>
-        IEnumerable<AnalysisWorkflow> Workflows { get; }
+        IEnumerable<WorkflowMode> Workflows { get; }
 
         /// <summary>
         /// Gets a deep copy of the configuration.
@@ -98,9 +98,9 @@ namespace AGATHA_Library
         /// Gets or sets the workflows the configuration offers; null when it lists none.
         /// </summary>
         [XmlArrayItem("Workflow")]
-        public List<AnalysisWorkflow> Workflows { get; set; }
+        public List<WorkflowMode> Workflows { get; set; }
 
-        IEnumerable<AnalysisWorkflow> IAnalysisConfiguration.Workflows => Workflows;
+        IEnumerable<WorkflowMode> IAnalysisConfiguration.Workflows => Workflows;
 
         /// <summary>
         /// Gets a deep copy of the configuration.

@@ -6,7 +6,8 @@ using System.Xml.Serialization;
 namespace AGATHA_Library
 {
     /// <summary>
-    /// A workflow the user can pick. <see cref="ToString"/> gives a one-line XML form
+    /// A workflow the user can pick, as an analysis configuration lists it (element <c>Workflow</c>
+    /// under <c>Workflows</c>, see <see cref="AnalysisConfiguration"/>). <see cref="ToString"/> gives a one-line XML form
     /// (<c>&lt;WorkflowMode WorkflowName="..." DisplayName="..." ... /&gt;</c>, by XmlSerializer of
     /// this class) that <see cref="Deserialize"/> reads back. Two modes are equal when their
     /// WorkflowName and DisplayName are equal, ignoring case.

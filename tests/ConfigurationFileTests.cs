@@ -23,7 +23,7 @@ namespace AGATHA_Tests
             var arrayFolder = Directory.CreateDirectory(Path.Combine(_folder, "pkg")).FullName;
             var config = new AnalysisConfiguration
             {
-                Workflows = new List<AnalysisWorkflow> { new AnalysisWorkflow { WorkflowName = "probeset_genotyping", Visible = true, Algorithms = "a,b" } }
+                Workflows = new List<WorkflowMode> { new WorkflowMode { WorkflowName = "probeset_genotyping", Visible = true, Algorithms = "a,b" } }
             };
             var step = new Step { Name = "probeset_genotyping", Visible = true, WorkflowKeys = new List<string> { "probeset_genotyping" } };
             step.AnalysisFiles.Add(new AnalysisFile { Name = "arg-file", FileName = Path.Combine(arrayFolder, "a.xml"), Extensions = "*.xml,*.XML" });
