@@ -14,7 +14,9 @@ namespace AGATHA_Library
     /// &lt;/BatchManifest&gt;
     /// </code>
     /// Beside it the batch folder holds <c>analysis.analysis_settings</c>, <c>thresholds.ax_thresholds</c>
-    /// (when the batch has thresholds) and <c>AxiomAnalysisSuiteData\sample_info.txt</c>.
+    /// (when the batch has thresholds), <c>AxiomAnalysisSuiteData\sample_info.txt</c> (the part the tab
+    /// reads back), and the attribute table <c>sample_attributes.txt</c> and the ARR zip
+    /// <c>sample_arr.zip</c> when the batch has them.
     /// </summary>
     [XmlRoot("BatchManifest")]
     public class BatchManifest

@@ -17,8 +17,8 @@ namespace AGATHA_Library
         #region Private
 
         private const string SampleInfoPart = @"AxiomAnalysisSuiteData\sample_info.txt";
-        private const string SampleAttributesPart = @"AxiomAnalysisSuiteData\sample_attributes.txt";
-        private const string SampleArrPart = @"AxiomAnalysisSuiteData\sample_arr.zip";
+        private const string SampleAttributesPart = "sample_attributes.txt";
+        private const string SampleArrPart = "sample_arr.zip";
         private static readonly XmlSerializer _batchesSerializer = new XmlSerializer(typeof(List<WorkflowInfo>), new XmlRootAttribute("Batches"));
 
         private readonly IConfigurationService _configurationService;

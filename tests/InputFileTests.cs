@@ -33,9 +33,9 @@ namespace AGATHA_Tests
                 w.Write((byte)1);
                 Int(w, 1);
                 Int(w, 0);
-                Header(w, "Axiom_Test1", depth);
+                Header(w, "ExampleArray", depth);
             }
-            Assert.Equal("Axiom_Test1", new InputFile(path).ArrayType);
+            Assert.Equal("ExampleArray", new InputFile(path).ArrayType);
         }
 
         [Fact]
@@ -56,13 +56,13 @@ namespace AGATHA_Tests
         /// </summary>
         private static void Header(BinaryWriter w, string arrayType, int depth)
         {
-            Bytes(w, Encoding.ASCII.GetBytes("affymetrix-calvin-intensity"));
+            Bytes(w, Encoding.ASCII.GetBytes("example-data-type"));
             Bytes(w, Encoding.ASCII.GetBytes("0001"));
             Text(w, "2024-05-01T10:00:00Z");
             Text(w, "en-US");
             var withType = depth == 0 && arrayType != null;
             Int(w, withType ? 2 : 1);
-            Parameter(w, "affymetrix-scan-date", "today");
+            Parameter(w, "scan-date", "today");
             if (withType)
                 Parameter(w, "affymetrix-array-type", arrayType + "\0\0");
             Int(w, depth == 0 ? 0 : 2);

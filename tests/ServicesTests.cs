@@ -60,8 +60,8 @@ namespace AGATHA_Tests
                 Assert.Equal((batch, batch, Package, "ExampleArray"), (result.FilePath, result.DirectoryPath, result.ArrayTypePackageName, result.ArrayTypeName));
                 Assert.Equal(mode, result.WorkflowMode);
                 Assert.True(result.PartExists(@"AxiomAnalysisSuiteData\sample_info.txt"));
-                Assert.True(result.PartExists(@"AxiomAnalysisSuiteData\sample_attributes.txt"));
-                Assert.False(result.PartExists(@"AxiomAnalysisSuiteData\sample_arr.zip"));
+                Assert.True(result.PartExists("sample_attributes.txt"));
+                Assert.False(result.PartExists("sample_arr.zip"));
                 using (var stream = File.OpenRead(Path.Combine(batch, "AxiomAnalysisSuiteData", "sample_info.txt")))
                 {
                     var samples = SampleInfo.ReadFrom(stream, false);
