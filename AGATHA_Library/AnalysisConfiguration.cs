@@ -57,36 +57,16 @@ namespace AGATHA_Library
     ///   &lt;Workflows&gt;&lt;Workflow WorkflowName="..." DisplayName="..." ... /&gt;&lt;/Workflows&gt;
     /// &lt;/AnalysisConfiguration&gt;
     /// </code>
-    /// Name (the file name without extension), ConfigPath and IsDefault (true for a file in an array
-    /// package folder) are not stored. A file value
-    /// that is a bare file name is relative to the array package folder. The template of an array
+    /// Name, ConfigPath and IsDefault are not stored (see <see cref="ConfigurationFile"/>). A file
+    /// value that is a bare file name is relative to the array package folder. The template of an array
     /// package (see <see cref="CreateBlankAnalysisConfiguration"/>) is its first
     /// <c>.analysis_settings</c> file by file name (ignoring case).
     /// </summary>
     [XmlRoot("AnalysisConfiguration")]
-    public class AnalysisConfiguration : IAnalysisConfiguration
+    public class AnalysisConfiguration : ConfigurationFile, IAnalysisConfiguration
     {
         private const string FileExtension = ".analysis_settings";
         private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(AnalysisConfiguration));
-
-        /// <summary>
-        /// Gets or sets the configuration name.
-        /// </summary>
-        [XmlIgnore]
-        public string Name { get; set; }
-
-        /// <summary>
-        /// Gets or sets the full path of the configuration file.
-        /// </summary>
-        [XmlIgnore]
-        public string ConfigPath { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether this is a default configuration of an array
-        /// package.
-        /// </summary>
-        [XmlIgnore]
-        public bool IsDefault { get; set; }
 
         /// <summary>
         /// Gets the analysis steps.
@@ -148,9 +128,7 @@ namespace AGATHA_Library
                 return false;
 
             config.ClearEmptyLists();
-            config.Name = Path.GetFileNameWithoutExtension(filePath);
-            config.ConfigPath = Path.GetFullPath(filePath);
-            config.IsDefault = ArrayType.TryRead(Path.GetDirectoryName(config.ConfigPath), out _);
+            config.SetFile(filePath);
             return true;
         }
 

@@ -23,32 +23,13 @@ namespace AGATHA_Library
     ///   &lt;/Categories&gt;
     /// &lt;/ThresholdConfiguration&gt;
     /// </code>
-    /// Name (the file name without extension), ConfigPath and IsDefault (true for a file in an array
-    /// package folder) are not stored. Version is required.
+    /// Name, ConfigPath and IsDefault are not stored (see <see cref="ConfigurationFile"/>). Version is
+    /// required.
     /// </summary>
     [XmlRoot("ThresholdConfiguration")]
-    public class ThresholdConfiguration
+    public class ThresholdConfiguration : ConfigurationFile
     {
         private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(ThresholdConfiguration));
-
-        /// <summary>
-        /// Gets or sets the configuration name.
-        /// </summary>
-        [XmlIgnore]
-        public string Name { get; set; }
-
-        /// <summary>
-        /// Gets or sets the full path of the configuration file.
-        /// </summary>
-        [XmlIgnore]
-        public string ConfigPath { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether this is a default configuration of an array
-        /// package.
-        /// </summary>
-        [XmlIgnore]
-        public bool IsDefault { get; set; }
 
         /// <summary>
         /// Gets or sets the format version.
@@ -84,9 +65,7 @@ namespace AGATHA_Library
                 step.WorkflowKeys = null;
             }
 
-            config.Name = Path.GetFileNameWithoutExtension(filePath);
-            config.ConfigPath = Path.GetFullPath(filePath);
-            config.IsDefault = ArrayType.TryRead(Path.GetDirectoryName(config.ConfigPath), out _);
+            config.SetFile(filePath);
             return true;
         }
 
