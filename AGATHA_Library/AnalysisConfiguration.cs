@@ -38,7 +38,7 @@ namespace AGATHA_Library
         IEnumerable<WorkflowMode> Workflows { get; }
 
         /// <summary>
-        /// Gets a deep copy of the configuration.
+        /// Gets a copy of the configuration that shares its steps and is not a default.
         /// </summary>
         IAnalysisConfiguration Clone();
     }
@@ -83,24 +83,13 @@ namespace AGATHA_Library
         IEnumerable<WorkflowMode> IAnalysisConfiguration.Workflows => Workflows;
 
         /// <summary>
-        /// Gets a deep copy of the configuration.
+        /// Gets a copy of the configuration that shares its steps and is not a default, so edits
+        /// to the steps reach both.
         /// </summary>
         public IAnalysisConfiguration Clone()
         {
-            AnalysisConfiguration clone;
-            using (var text = new StringWriter())
-            {
-                _serializer.Serialize(text, this);
-                using (var reader = new StringReader(text.ToString()))
-                {
-                    clone = (AnalysisConfiguration)_serializer.Deserialize(reader);
-                }
-            }
-
-            clone.ClearEmptyLists();
-            clone.Name = Name;
-            clone.ConfigPath = ConfigPath;
-            clone.IsDefault = IsDefault;
+            var clone = (AnalysisConfiguration)MemberwiseClone();
+            clone.IsDefault = false;
             return clone;
         }
 
@@ -134,11 +123,22 @@ namespace AGATHA_Library
 
         /// <summary>
         /// Writes the configuration to <paramref name="filePath"/>; a file value in the array
-        /// package folder <paramref name="arrayTypePath"/> is written as a bare file name.
+        /// package folder <paramref name="arrayTypePath"/> is written as a bare file name. The
+        /// configuration itself is left unchanged.
         /// </summary>
         public static void SaveConfiguration(AnalysisConfiguration config, string filePath, string arrayTypePath)
         {
-            var copy = (AnalysisConfiguration)config.Clone();
+            AnalysisConfiguration copy;
+            using (var text = new StringWriter())
+            {
+                _serializer.Serialize(text, config);
+                using (var reader = new StringReader(text.ToString()))
+                {
+                    copy = (AnalysisConfiguration)_serializer.Deserialize(reader);
+                }
+            }
+
+            copy.ClearEmptyLists();
             var arrayFolder = Path.TrimEndingDirectorySeparator(arrayTypePath);
             foreach (var file in copy.Steps.SelectMany(s => s.AnalysisFiles))
             {

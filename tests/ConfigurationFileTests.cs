@@ -178,5 +178,19 @@ namespace AGATHA_Tests
             Assert.Equal(new[] { "a" }, original.ListOptions);
             Assert.Equal(new[] { ">" }, original.Operands);
         }
+
+        [Fact]
+        public void AnalysisClone_AfterSaveAs_TakesTheEditsAndIsNotADefault()
+        {
+            var original = new AnalysisConfiguration { IsDefault = true };
+            original.Steps.Add(new Step { Name = "probeset_genotyping" });
+
+            var clone = original.Clone();
+            // The step view models go on editing the steps they were built from, which the copy shares.
+            original.Steps[0].AnalysisFiles.Add(new AnalysisFile { Name = "probeset-ids", FileName = "ids2.txt" });
+
+            Assert.False(clone.IsDefault);
+            Assert.Equal("ids2.txt", clone.Steps[0].AnalysisFiles.Single().FileName);
+        }
     }
 }

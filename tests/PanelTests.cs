@@ -107,7 +107,7 @@ namespace AGATHA_Tests
             Assert.Equal(new[] { "id_cn" }, VisibleSteps(LoadDefaultThresholds()));
 
             // A saved configuration that lists no workflows and keys no step takes the legacy rules.
-            var legacy = (AnalysisConfiguration)_settings.CurrentConfiguration.Clone();
+            AnalysisConfiguration.TryRead(_settings.CurrentConfiguration.ConfigPath, out var legacy);
             legacy.Workflows = null;
             legacy.Steps.ForEach(s => s.WorkflowKeys = null);
             AnalysisConfiguration.SaveConfiguration(legacy, Path.Combine(_example.Config.GetProfileAnalysisConfigsDir(), "Legacy.analysis_settings"),
