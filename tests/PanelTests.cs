@@ -199,6 +199,19 @@ namespace AGATHA_Tests
         }
 
         [Fact]
+        public void ThresholdPanel_GivesEachThresholdTheEditorOfItsDataType()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+
+            var sampleQc = LoadDefaultThresholds()[0].Parameters;
+
+            Assert.Equal(new[] { ThresholdTypeEnum.Float, ThresholdTypeEnum.ListSingle, ThresholdTypeEnum.CheckList, ThresholdTypeEnum.ListAll },
+                sampleQc.Select(p => p.ThresholdType));
+            Assert.IsType<ListAllThresholdVm>(sampleQc[3]);
+        }
+
+        [Fact]
         public void FloatThreshold_RefusesAnOutOfRangeValue_RestoreAndGetCurrentConfig()
         {
             ChooseArrayType(ExampleProfile.Package);
