@@ -122,6 +122,22 @@ namespace AGATHA_Library
         }
 
         /// <summary>
+        /// Reads every analysis configuration file in the folder; a file that is no analysis
+        /// configuration is left out.
+        /// </summary>
+        public static List<AnalysisConfiguration> ReadAll(string folder)
+        {
+            var configs = new List<AnalysisConfiguration>();
+            foreach (var file in Directory.GetFiles(folder, "*" + FileExtension))
+            {
+                if (TryRead(file, out AnalysisConfiguration config))
+                    configs.Add(config);
+            }
+
+            return configs;
+        }
+
+        /// <summary>
         /// Writes the configuration to <paramref name="filePath"/>; a file value in the array
         /// package folder <paramref name="arrayTypePath"/> is written as a bare file name. The
         /// configuration itself is left unchanged.

@@ -164,18 +164,10 @@ namespace AGATHA_Library
         /// </summary>
         public IEnumerable<IAnalysisConfiguration> GetProfileAnalysisConfigs(IArrayType arrayType)
         {
-            var stepNames = Directory.GetFiles(arrayType.Path, "*.analysis_settings")
-                .Select(f => AnalysisConfiguration.TryRead(f, out AnalysisConfiguration c) ? StepNames(c) : null)
-                .Where(n => n != null)
+            var stepNames = AnalysisConfiguration.ReadAll(arrayType.Path).Select(StepNames).ToList();
+            return AnalysisConfiguration.ReadAll(GetProfileAnalysisConfigsDir())
+                .Where(c => stepNames.Any(n => n.SetEquals(StepNames(c))))
                 .ToList();
-            var saved = new List<IAnalysisConfiguration>();
-            foreach (var file in Directory.GetFiles(GetProfileAnalysisConfigsDir(), "*.analysis_settings"))
-            {
-                if (AnalysisConfiguration.TryRead(file, out AnalysisConfiguration config) && stepNames.Any(n => n.SetEquals(StepNames(config))))
-                    saved.Add(config);
-            }
-
-            return saved;
         }
 
         /// <summary>

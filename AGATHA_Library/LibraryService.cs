@@ -107,14 +107,7 @@ namespace AGATHA_Library
         /// </summary>
         public IEnumerable<IAnalysisConfiguration> GetDefaultAnalysisConfigs(IArrayType arrayType)
         {
-            var configs = new List<IAnalysisConfiguration>();
-            foreach (var file in Directory.GetFiles(arrayType.Path, "*.analysis_settings"))
-            {
-                if (AnalysisConfiguration.TryRead(file, out AnalysisConfiguration config))
-                    configs.Add(config);
-            }
-
-            return configs;
+            return AnalysisConfiguration.ReadAll(arrayType.Path);
         }
 
         /// <summary>
