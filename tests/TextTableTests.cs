@@ -19,10 +19,11 @@ namespace AGATHA_Tests
             "\n" +
             "S04.CEL\tfemale\t33\n";
 
-        private static TextTableReader Read(string text, List<RowValidationEventArgs> errors = null)
+        private static TextTableReader Read(string text, List<RowValidationEventArgs> errors = null, string fileName = "list.txt")
         {
             // Read as AnalysisSetupVM.AddFilesByTxt reads a sample list.
             var reader = new TextTableReader(new MemoryStream(Encoding.UTF8.GetBytes(text)), "cel_files", new[] { "Sample Filename" });
+            reader.FileName = fileName;
             if (errors != null)
                 reader.OnInvalidRow += errors.Add;
             reader.Initialize();
@@ -49,6 +50,20 @@ namespace AGATHA_Tests
                 Assert.Equal(new[] { "S01.CEL", "S04.CEL" }, Ids(reader));
                 Assert.Equal(new[] { (1, RowValidationSeverity.Warning, RowValidationErrorType.BlankId), (2, RowValidationSeverity.Error, RowValidationErrorType.WrongFieldCount) },
                     errors.Select(e => (e.RowIndex, e.Severity, e.ErrorType)));
+            }
+        }
+
+        [Fact]
+        public void CsvSampleListIsCommaSeparatedAndWrittenBackWithTabs()
+        {
+            var errors = new List<RowValidationEventArgs>();
+            using (var reader = Read("Sample Filename,gender\nS01,female\nS02.CEL,male\n", errors, "list.CSV"))
+            {
+                Assert.Empty(errors);
+                Assert.Equal(new[] { "gender" }, reader.Columns.Select(c => c.Name));
+                var text = new StringWriter();
+                TextTableWriter.Write(text, reader, reader.IDColumnName);
+                Assert.Equal(string.Join(Environment.NewLine, "cel_files\tgender", "S01\tfemale", "S02.CEL\tmale", ""), text.ToString());
             }
         }
 

@@ -8,7 +8,8 @@ namespace AGATHA_Library.DataAccess.TextFile
 {
     /// <summary>
     /// Reads a text table: optional <c>#%key=value</c> lines (the Headers), one tab-separated
-    /// header line, then tab-separated rows. The ID column is the column named by the ID name or
+    /// header line, then tab-separated rows; a table whose FileName ends in <c>.csv</c> is
+    /// comma-separated instead. The ID column is the column named by the ID name or
     /// by one of its aliases; it is known by the ID name, and Columns are the other columns. The
     /// rows are held in memory, where they can be added and deleted.
     /// </summary>
@@ -46,7 +47,7 @@ namespace AGATHA_Library.DataAccess.TextFile
         public event Action<RowValidationEventArgs> OnInvalidRow;
 
         /// <summary>
-        /// The file the table was read from.
+        /// The file the table was read from; set it before Initialize for a <c>.csv</c> file.
         /// </summary>
         public string FileName { get; set; }
 
@@ -94,7 +95,8 @@ namespace AGATHA_Library.DataAccess.TextFile
                     line = reader.ReadLine();
                 }
 
-                var names = line?.Split('\t') ?? new string[0];
+                var delimiter = FileName != null && FileName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase) ? ',' : '\t';
+                var names = line?.Split(delimiter) ?? new string[0];
                 var idIndex = Array.FindIndex(names, n => string.Equals(n, IDColumnName, StringComparison.OrdinalIgnoreCase) ||
                     _idColumnAliases.Any(a => string.Equals(n, a, StringComparison.OrdinalIgnoreCase)));
                 if (idIndex < 0)
@@ -106,7 +108,7 @@ namespace AGATHA_Library.DataAccess.TextFile
                 {
                     if (line.Length == 0)
                         continue;
-                    var fields = line.Split('\t');
+                    var fields = line.Split(delimiter);
                     if (fields.Length != names.Length)
                         OnInvalidRow?.Invoke(new RowValidationEventArgs(rowIndex, RowValidationSeverity.Error, RowValidationErrorType.WrongFieldCount));
                     else if (string.IsNullOrWhiteSpace(fields[idIndex]))
