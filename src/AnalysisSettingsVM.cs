@@ -156,9 +156,10 @@ namespace AGATHA_AnalysisSetup
                 return new List<StepVM<FileParameterVM>>(0);
 
             // Assigns the backing field directly, so no change notification fires and the setter's
-            // regeneration does not recurse. A later call with no config therefore replaces the
-            // selection with a blank, unnamed configuration.
-            _selectedTuple = new Pair<string, IAnalysisConfiguration>(analysisConfig.Name, analysisConfig);
+            // regeneration does not recurse. The selected pair is kept when it holds this config, so
+            // it stays the one listed in Configurations; a call with no config selects a blank one.
+            if (_selectedTuple?.Item2 != analysisConfig)
+                _selectedTuple = new Pair<string, IAnalysisConfiguration>(analysisConfig.Name, analysisConfig);
             var steps = new List<StepVM<FileParameterVM>>(analysisConfig.Steps.Count);
 
             foreach (var step in analysisConfig.Steps)
@@ -434,8 +435,7 @@ namespace AGATHA_AnalysisSetup
                 }
 
                 // If no step declares keys, fall through to the legacy rules even though the
-                // workflow says it has keys. In that case the legacy flags below all stay false
-                // and every step is hidden.
+                // workflow says it has keys.
                 if (found)
                 {
                     LoadProfileBasedSettingsForAnalysisExpandedParamters();
@@ -449,7 +449,7 @@ namespace AGATHA_AnalysisSetup
             var showSnp = false;
             var showCN = false;
 
-            if (WorkflowMode.Property != null && !WorkflowMode.Property.HasWorkflowKeys)
+            if (WorkflowMode.Property != null)
             {
                 if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.SNP_CN))
                 {
@@ -920,11 +920,10 @@ namespace AGATHA_AnalysisSetup
                     var newConfig = config.Clone();
                     AnalysisConfiguration tempConfig;
 
-                    AnalysisConfiguration.TryRead(config.ConfigPath, out tempConfig);
-
-                    // First throws when no entry has this name. The catch below reports it as a
-                    // save error.
-                    Configurations.First(f => f.Item1.EqualsOrdinalIngnorCase(config.Name)).Item2 = tempConfig;
+                    // A source with no readable file of its own keeps its entry as it is. First
+                    // throws when no entry has this name; the catch below reports it as a save error.
+                    if (AnalysisConfiguration.TryRead(config.ConfigPath, out tempConfig))
+                        Configurations.First(f => f.Item1.EqualsOrdinalIngnorCase(config.Name)).Item2 = tempConfig;
                     newConfig.ConfigPath = filePath;
                     // This name is overwritten by OnSave with the chosen file name.
                     newConfig.Name = CurrentConfiguration?.Name;
@@ -1053,16 +1052,18 @@ namespace AGATHA_AnalysisSetup
 
             /// Save
             AnalysisConfiguration.SaveConfiguration(config as AnalysisConfiguration, filePath, CurrentArrayType.Path);
-            var pair = new Pair<string, IAnalysisConfiguration>(config.Name, config);
 
-            // A config name plus path that is already listed is not added twice. SelectedTuple
-            // then points at this new pair, not at the listed one.
-            if (!Configurations.Any(i => i.Item1.EqualsOrdinalIngnorCase(pair.Item1) &&
-                                     i.Item2.ConfigPath.EqualsOrdinalIngnorCase(pair.Item2.ConfigPath)))
+            // A config name plus path that is already listed is not added twice. The listed pair
+            // takes the saved config and is selected.
+            var pair = Configurations.FirstOrDefault(i => i.Item1.EqualsOrdinalIngnorCase(config.Name) &&
+                                     i.Item2.ConfigPath.EqualsOrdinalIngnorCase(config.ConfigPath));
+            if (pair == null)
             {
+                pair = new Pair<string, IAnalysisConfiguration>(config.Name, config);
                 Configurations.Add(pair);
             }
 
+            pair.Item2 = config;
             SelectedTuple = pair;
         }
 
@@ -1131,9 +1132,9 @@ namespace AGATHA_AnalysisSetup
         /// </summary>
         public void SaveProfileSettings()
         {
-            // Legacy scheme: only the five known step types get a stored expanded flag. Any other
-            // step's state is not saved in this branch.
-            if (Steps.Any(w => w.WorkflowKeys == null))
+            // Legacy scheme, when no step has workflow keys: only the five known step types get a
+            // stored expanded flag. Any other step's state is not saved in this branch.
+            if (!Steps.Any(w => w.WorkflowKeys != null))
             {
                 foreach (var step in Steps)
                 {
@@ -1221,9 +1222,8 @@ namespace AGATHA_AnalysisSetup
             var expandedValues = GetAnalysisExpnaded();
 
             // The branch must match the one SaveProfileSettings takes, or expanded state is
-            // written under one key scheme and read under the other. Note the tests differ: here
-            // any step with keys picks the step-name scheme, while saving picks it only when no
-            // step lacks keys.
+            // written under one key scheme and read under the other: any step with keys picks the
+            // step-name scheme.
             if (Steps.Any(source => source.WorkflowKeys != null))
             {
                 /// If there are generic workflowkeys specified in the config file, 

@@ -40,7 +40,7 @@ namespace AGATHA_AnalysisSetup
             {
                 // An equal non-null value is ignored so the shared property is not reassigned; a
                 // null value always gets through.
-                if (value != null && _arrayType.Property.Equals(value))
+                if (value != null && value.Equals(_arrayType.Property))
                     return;
                 _arrayType.Property = value;
             }

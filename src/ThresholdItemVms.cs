@@ -224,11 +224,11 @@ namespace AGATHA_AnalysisSetup
         {
             // check valid
             string err = null;
-            if (!string.IsNullOrWhiteSpace(newValue) && IsNumber(newValue) && float.TryParse(newValue, out float value))
+            // Decimal keeps the typed digits instead of float rounding, e.g. "0.1" is stored as
+            // "0.1". Storing with the English culture always writes '.' as the separator.
+            if (!string.IsNullOrWhiteSpace(newValue) && IsNumber(newValue) && float.TryParse(newValue, out float value) &&
+                decimal.TryParse(newValue, System.Globalization.NumberStyles.Float, null, out decimal decimalValue))
             {
-                // Decimal keeps the typed digits instead of float rounding, e.g. "0.1" is stored
-                // as "0.1". Storing with the English culture always writes '.' as the separator.
-                decimal decimalValue = decimal.Parse(newValue, System.Globalization.NumberStyles.Float);
                 // A NaN bound means that side has no limit.
                 if (!float.IsNaN(_threshold.Min) && value < _threshold.Min)
                 {

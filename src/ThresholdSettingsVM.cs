@@ -322,7 +322,7 @@ namespace AGATHA_AnalysisSetup
                         CurrentThreshold = null;
                     }
                 }
-                if (CurrentThreshold == null && InputSuitcase != null)
+                if (currentThreshold == null && InputSuitcase != null)
                 {
                     var thresholdConfig = InputSuitcase.GetThresholdConfiguration();
                     if (thresholdConfig != null)

@@ -19,15 +19,15 @@ namespace AGATHA_Tests
         private readonly RecordingDialogService _dialogs = new RecordingDialogService();
         private readonly ViewProperty<IArrayType> _arrayType = new ViewProperty<IArrayType>();
         private readonly ViewProperty<WorkflowMode> _workflow = new ViewProperty<WorkflowMode>();
+        private readonly ViewProperty<IAnalysisResult> _suitcase = new ViewProperty<IAnalysisResult>(null);
         private readonly AnalysisSettingsVM _settings;
         private readonly ThresholdSettingsVM _thresholds;
         private IAnalysisConfiguration _appliedConfig;
 
         public PanelTests()
         {
-            var suitcase = new ViewProperty<IAnalysisResult>(null);
-            _settings = new AnalysisSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, suitcase, c => _appliedConfig = c);
-            _thresholds = new ThresholdSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, suitcase, false);
+            _settings = new AnalysisSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, _suitcase, c => _appliedConfig = c);
+            _thresholds = new ThresholdSettingsVM(_dialogs, _example.Config, _example.Library, _arrayType, _workflow, _suitcase, false);
         }
 
         public void Dispose() => _example.Dispose();
@@ -84,6 +84,9 @@ namespace AGATHA_Tests
         [Fact]
         public void ChoosingAnArrayType_ListsItsConfigurationsAndBuildsTheSteps()
         {
+            // A panel may set the first array type while the shared value still holds none.
+            _settings.CurrentArrayType = _example.Library.GetArrayByPackage(ExampleProfile.Package);
+            Assert.Equal(ExampleProfile.Package, _arrayType.Property.PackageName);
             ChooseArrayType(ExampleProfile.Package);
 
             Assert.Equal(new[] { "ExampleArray_Default" }, _settings.Configurations.Select(c => c.Item1));
@@ -110,13 +113,51 @@ namespace AGATHA_Tests
             AnalysisConfiguration.TryRead(_settings.CurrentConfiguration.ConfigPath, out var legacy);
             legacy.Workflows = null;
             legacy.Steps.ForEach(s => s.WorkflowKeys = null);
-            AnalysisConfiguration.SaveConfiguration(legacy, Path.Combine(_example.Config.GetProfileAnalysisConfigsDir(), "Legacy.analysis_settings"),
-                _arrayType.Property.Path);
+            var legacyPath = Path.Combine(_example.Config.GetProfileAnalysisConfigsDir(), "Legacy.analysis_settings");
+            AnalysisConfiguration.SaveConfiguration(legacy, legacyPath, _arrayType.Property.Path);
             ChooseArrayType(ExampleProfile.Package);
             _settings.SelectedTuple = _settings.Configurations.Single(c => c.Item1 == "Legacy");
             Assert.Null(_appliedConfig.Workflows);
             ChooseWorkflow(WorkflowType.GENOTYPING.ToString());
             Assert.Equal(new[] { "snp_summarisation" }, VisibleSteps(_settings.Steps));
+
+            // A listed workflow over steps that declare no keys takes the legacy rules too.
+            legacy.Workflows = new List<WorkflowMode> { new WorkflowMode { WorkflowName = WorkflowType.GENOTYPING.ToString(), DisplayName = "Genotyping" } };
+            AnalysisConfiguration.SaveConfiguration(legacy, legacyPath, _arrayType.Property.Path);
+            ChooseArrayType(ExampleProfile.Package);
+            _settings.SelectedTuple = _settings.Configurations.Single(c => c.Item1 == "Legacy");
+            ChooseWorkflow(WorkflowType.GENOTYPING.ToString());
+            Assert.Equal(new[] { "snp_summarisation" }, VisibleSteps(_settings.Steps));
+        }
+
+        [Fact]
+        public void ExpandedSteps_AreRememberedInTheProfile()
+        {
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+            _settings.Steps.Single(s => s.StepName == "probeset_genotyping").IsExpanded = true;
+
+            _settings.SaveProfileSettings();
+            ChooseArrayType(ExampleProfile.Package);
+            ChooseWorkflow("probeset_genotyping");
+
+            Assert.Equal(new[] { "probeset_genotyping" }, _settings.Steps.Where(s => s.IsExpanded).Select(s => s.StepName));
+        }
+
+        [Fact]
+        public void BatchConfiguration_IsSelectedWhileTheBatchIsLoaded_AndUnloadingReturnsToTheList()
+        {
+            var batch = Path.Combine(_example.Folder, "batch.analysis_settings");
+            File.Copy(Path.Combine(_example.LibraryFolder, ExampleProfile.Package, "ExampleArray_Default.analysis_settings"), batch);
+            _suitcase.Property = new BatchResult(batch);
+            ChooseArrayType(ExampleProfile.Package);
+            Assert.Equal(SettingsPanelVM.SUITCASE_CONFIG_NAME, _settings.SelectedTuple.Item1);
+
+            _suitcase.Property = null;
+            _settings.UnloadSuitcaseConfig();
+
+            Assert.Same(_settings.Configurations.Single(), _settings.SelectedTuple);
+            Assert.Equal("ExampleArray_Default", _appliedConfig.Name);
         }
 
         [Fact]
@@ -224,6 +265,8 @@ namespace AGATHA_Tests
             Assert.False(_thresholds.Verify(out string message));
             Assert.Equal(callRate.ErrorMessage, message);
             Assert.Equal("97", _thresholds.GetCurrentConfig().Categories[0].Thresholds[0].Value);
+            callRate.CurrentValue = "1e30";
+            Assert.Equal("Please enter a valid value", callRate.ErrorMessage);
 
             callRate.CurrentValue = "90.5";
             Assert.True(_thresholds.Verify(out _));
@@ -231,6 +274,25 @@ namespace AGATHA_Tests
             _thresholds.RestoreCommand.Execute(null);
             Assert.Equal("97", callRate.CurrentValue);
             Assert.False(_thresholds.HasChanged);
+        }
+
+        /// <summary>
+        /// A loaded batch that carries the analysis configuration in the given file and no other part.
+        /// </summary>
+        private sealed class BatchResult : IAnalysisResult
+        {
+            private readonly string _analysisConfigPath;
+            public BatchResult(string analysisConfigPath) => _analysisConfigPath = analysisConfigPath;
+            public string ArrayTypeName => "ExampleArray";
+            public string ArrayTypePackageName => ExampleProfile.Package;
+            public IDialogService DialogService { set { } }
+            public string DirectoryPath => Path.GetDirectoryName(_analysisConfigPath);
+            public string FilePath => DirectoryPath;
+            public WorkflowMode WorkflowMode => null;
+            public IAnalysisConfiguration GetAnalysisConfiguration() => AnalysisConfiguration.TryRead(_analysisConfigPath, out var config) ? config : null;
+            public ThresholdConfiguration GetThresholdConfiguration() => null;
+            public bool PartExists(string partPath) => false;
+            public void Dispose() { }
         }
 
         /// <summary>
