@@ -449,6 +449,7 @@ namespace AGATHA_AnalysisSetup
                 var dir = Path.GetDirectoryName(path);
                 // The list file must have a "Sample Filename" column, and its values become row
                 // IDs. That column is read as "cel_files".
+                _reader?.Dispose();
                 _reader = new TextTableReader(File.OpenRead(path), "cel_files", new[] { "Sample Filename" });
                 _tableReaderErrors.Clear();
                 _reader.FileName = path;
@@ -488,6 +489,7 @@ namespace AGATHA_AnalysisSetup
                         if (fileName.Contains(Path.DirectorySeparatorChar) || fileName.Contains(Path.AltDirectorySeparatorChar))
                         {
                             filePaths.Add(fileName);
+                            _reader.Current.ID = fileName;
                         }
                         else
                         {
@@ -612,6 +614,7 @@ namespace AGATHA_AnalysisSetup
                 //Clear to return to clean slate
                 SamplesCollection.ClearObservableCollection();
                 InputSuitcase = null;
+                Settings.IsReanalysis = false;
                 Settings.Reload();
                 Thresholds.Reload();
                 OutputPath = _configurationService.DefaultOutputPath;
@@ -1081,6 +1084,8 @@ namespace AGATHA_AnalysisSetup
             if (SamplesCollection.Count == 0)
             {
                 _reader?.Dispose();
+                _reader = null;
+                _sampleAttributeFile = null;
             }
         }
 
@@ -1097,7 +1102,11 @@ namespace AGATHA_AnalysisSetup
                 }
             }
             if (SamplesCollection.Count == 0)
+            {
                 _reader?.Dispose();
+                _reader = null;
+                _sampleAttributeFile = null;
+            }
         }
 
         private void OnAddFiles(string[] filePaths)
@@ -1245,7 +1254,11 @@ namespace AGATHA_AnalysisSetup
                         });
                     }
                     if (SamplesCollection.Count == 0)
+                    {
                         _reader?.Dispose();
+                        _reader = null;
+                        _sampleAttributeFile = null;
+                    }
                 });
         }
 
