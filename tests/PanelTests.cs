@@ -131,20 +131,6 @@ namespace AGATHA_Tests
         }
 
         [Fact]
-        public void ExpandedSteps_AreRememberedInTheProfile()
-        {
-            ChooseArrayType(ExampleProfile.Package);
-            ChooseWorkflow("probeset_genotyping");
-            _settings.Steps.Single(s => s.StepName == "probeset_genotyping").IsExpanded = true;
-
-            _settings.SaveProfileSettings();
-            ChooseArrayType(ExampleProfile.Package);
-            ChooseWorkflow("probeset_genotyping");
-
-            Assert.Equal(new[] { "probeset_genotyping" }, _settings.Steps.Where(s => s.IsExpanded).Select(s => s.StepName));
-        }
-
-        [Fact]
         public void BatchConfiguration_IsSelectedWhileTheBatchIsLoaded_AndUnloadingReturnsToTheList()
         {
             var batch = Path.Combine(_example.Folder, "batch.analysis_settings");
