@@ -99,6 +99,15 @@ namespace AGATHA_Tests
             Assert.Equal(Path.Combine(_example.LibraryFolder, ExampleProfile.Package, "ExampleArray.cn_models"), Parameter("reference-file").Value);
             Assert.Empty(VisibleSteps(_settings.Steps));
             Assert.Equal(4, _appliedConfig.Workflows.Count());
+
+            // The configuration in use is remembered in the profile and selected again on the next load.
+            AnalysisConfiguration.SaveConfiguration((AnalysisConfiguration)_settings.CurrentConfiguration,
+                Path.Combine(_example.Config.GetProfileAnalysisConfigsDir(), "Mine.analysis_settings"), _arrayType.Property.Path);
+            ChooseArrayType(ExampleProfile.Package);
+            _settings.SelectedTuple = _settings.Configurations.Single(c => c.Item1 == "Mine");
+            _settings.SaveProfileSettings();
+            ChooseArrayType(ExampleProfile.Package);
+            Assert.Equal("Mine", _settings.CurrentConfiguration.Name);
         }
 
         [Fact]
