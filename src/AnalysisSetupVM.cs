@@ -377,8 +377,7 @@ namespace AGATHA_AnalysisSetup
             SamplesCollection = new ObservableCollection<InputFile>();
             SamplesCollection.CollectionChanged += Files_CollectionChanged;
 
-            var arrayTypes = _libraryService.GetArrayTypes().ToList();
-            ArrayTypes = arrayTypes;
+            ArrayTypes = _libraryService.GetArrayTypes().ToList();
 
 
             string outputPath = _configurationService.GetCurrentProfileSetting("folders.analysis.output", null);
@@ -705,8 +704,6 @@ namespace AGATHA_AnalysisSetup
             Settings.IsReanalysis = true;
 
             CurrentArrayType = GetArrayTypeObj(InputSuitcase.ArrayTypePackageName, true);
-
-            var outputDirInfo = new DirectoryInfo(InputSuitcase.FilePath);
 
             OutputPath = outputDir;
             Thresholds.LoadSuitcaseConfig();
@@ -1139,7 +1136,6 @@ namespace AGATHA_AnalysisSetup
             TaskHelper.RunAsync(
                 () =>
                 {
-                    bool success = true;
                     for (var i = 0; i < filePaths.Length; i++)
                     {
                         var file = filePaths[i];
