@@ -987,14 +987,14 @@ namespace AGATHA_AnalysisSetup
                 {
                     using (var outputStream = new FileStream(sampleArrPath, FileMode.Create))
                     {
-                        using (var zipEntryList = new ZipArchive(outputStream, ZipArchiveMode.Create, true))
+                        using (var zipArchive = new ZipArchive(outputStream, ZipArchiveMode.Create, true))
                         {
                             foreach (var arrFile in _sampleArrFiles)
                             {
                                 // Each sample's .arr file is read from beside its CEL path and
                                 // stored in the zip under its bare file name.
                                 var arr = Path.ChangeExtension(arrFile, ".arr");
-                                using (Stream zipStream = zipEntryList.CreateEntry(Path.GetFileName(arr)).Open())
+                                using (Stream zipStream = zipArchive.CreateEntry(Path.GetFileName(arr)).Open())
                                 {
                                     using (var bw = new BinaryWriter(zipStream))
                                     {
@@ -1115,7 +1115,7 @@ namespace AGATHA_AnalysisSetup
             var missingFiles = new List<string>();
             // Duplicates are detected by file name alone, ignoring case and folder, so two folders
             // holding the same CEL name cannot both be added.
-            var hashSet = new HashSet<string>(SamplesCollection.Select(f => f.FileName.ToLower()).ToList());
+            var addedFileNames = new HashSet<string>(SamplesCollection.Select(f => f.FileName.ToLower()).ToList());
             // The array type of a new file must match the selected array type, or else the type of
             // the first file already loaded. When neither exists, the first file that reads
             // successfully sets the type.
@@ -1141,12 +1141,12 @@ namespace AGATHA_AnalysisSetup
                         var file = filePaths[i];
                         try
                         {
-                            var fe = Path.GetFileName(file).ToLower();
+                            var lowerFileName = Path.GetFileName(file).ToLower();
                             if (!File.Exists(file))
                             {
                                 missingFiles.Add(Path.GetFileName(file));
                             }
-                            else if (hashSet.Contains(fe))
+                            else if (addedFileNames.Contains(lowerFileName))
                             {
                                 duplicatedFiles.Add(Path.GetFileName(file));
                             }
@@ -1166,7 +1166,7 @@ namespace AGATHA_AnalysisSetup
                                 }
                                 else
                                 {
-                                    hashSet.Add(fe);
+                                    addedFileNames.Add(lowerFileName);
                                     files.Add(sample);
                                     if (string.IsNullOrEmpty(currentArrayType))
                                         currentArrayType = sample.ArrayType;
