@@ -121,10 +121,10 @@ namespace AGATHA_AnalysisSetup
         public AnalysisSettingsVM(IDialogService dialogService,
                 IConfigurationService configService, ILibraryService libraryService,
                 ViewProperty<IArrayType> arrayType, ViewProperty<WorkflowMode> workflowMode,
-                ViewProperty<IAnalysisResult> inputSuitcase, AnalysisSettingsConfigChanged analysiConfigChangedFunct)
+                ViewProperty<IAnalysisResult> inputSuitcase, AnalysisSettingsConfigChanged analysisConfigChanged)
             : base(dialogService, configService, libraryService, arrayType, workflowMode, inputSuitcase)
         {
-            _analysisConfigChanged = analysiConfigChangedFunct;
+            _analysisConfigChanged = analysisConfigChanged;
             RestoreCommand = new GenericCommand(() => Restore());
             SaveCommand = new GenericCommand(() => Save(false));
             SaveAsCommand = new GenericCommand(() => Save(true));
@@ -135,7 +135,7 @@ namespace AGATHA_AnalysisSetup
         /// <summary>
         /// Creates a blank analysis configuration for the given path.
         /// </summary>
-        private IAnalysisConfiguration GenerateSteps(string path)
+        private IAnalysisConfiguration CreateBlankConfiguration(string path)
         {
             return AnalysisConfiguration.CreateBlankAnalysisConfiguration(path, CurrentArrayType.ArrayTypeName, CurrentArrayType.Path);
         }
@@ -150,8 +150,7 @@ namespace AGATHA_AnalysisSetup
 
             // A null config yields a blank template built from the array type. This is how
             // LoadConfigurations gets a baseline step list before any named config exists.
-            var blankconfig = config ?? AnalysisConfiguration.CreateBlankAnalysisConfiguration(string.Empty, CurrentArrayType.ArrayTypeName, CurrentArrayType.Path);
-            var analysisConfig = blankconfig;
+            var analysisConfig = config ?? AnalysisConfiguration.CreateBlankAnalysisConfiguration(string.Empty, CurrentArrayType.ArrayTypeName, CurrentArrayType.Path);
             if (analysisConfig == null)
                 return new List<StepVM<FileParameterVM>>(0);
 
@@ -1268,14 +1267,14 @@ namespace AGATHA_AnalysisSetup
 
 
         /// <summary>
-        /// Gets the value fromJson profile-based settings is true or false
+        /// Gets whether a profile-based setting value is true or false
         /// </summary>
-        private bool GetProfileSettingBoolean(string getCurrentProfileSetting)
+        private bool GetProfileSettingBoolean(string value)
         {
             // Any stored value other than "false" (any casing) counts as true, so "no", "0" or
             // garbage read as expanded. Only a missing setting (null) reads as collapsed.
-            return getCurrentProfileSetting != null &&
-                   getCurrentProfileSetting.ToUpper() != "FALSE";
+            return value != null &&
+                   value.ToUpper() != "FALSE";
         }
     }
 }
