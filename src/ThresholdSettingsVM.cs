@@ -122,37 +122,37 @@ namespace AGATHA_AnalysisSetup
             // visibility comes from the workflow type instead of per-step keys.
             if (Steps.Any(ss => ss.WorkflowKeys == null) == true)
             {
-                var cnV1 = false;
-                var ptV3 = false;
-                var cnV2 = false;
-                var mpV3 = false;
+                var showIdCn = false;
+                var showIdPt = false;
+                var showIdCnCn = false;
+                var showIdCnPt = false;
                 if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V1GenomicCNWorkflow) == true)
                 {
-                    cnV1 = true;
-                    ptV3 = true;
-                    mpV3 = true;
+                    showIdCn = true;
+                    showIdPt = true;
+                    showIdCnPt = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V3GenomicPTWorkflow) == true)
                 {
-                    ptV3 = true;
-                    mpV3 = true;
+                    showIdPt = true;
+                    showIdCnPt = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V1CytogenomicCNWorkflow) == true)
                 {
-                    cnV1 = true;
+                    showIdCn = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V2CytogenomicCNWorkflow) == true)
                 {
-                    ptV3 = true;
-                    cnV2 = true;
+                    showIdPt = true;
+                    showIdCnCn = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V2CytogenomicPTWorkflow) == true)
                 {
-                    cnV2 = true;
+                    showIdCnCn = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V3MethylationWorkflow) == true)
                 {
-                    mpV3 = true;
+                    showIdCnPt = true;
                 }
                 else if (WorkflowMode.Property.IsLegacyEqual(WorkflowType.V3CytoCNVWorkflow) == true)
                 {
@@ -172,13 +172,13 @@ namespace AGATHA_AnalysisSetup
                 foreach (var stepVm in Steps)
                 {
                     if (stepVm.StepName.Equals(StepEnum.IdCn.GetAttribute<StepTypeAttribute>().Name, StringComparison.OrdinalIgnoreCase))
-                        stepVm.IsVisible = cnV1;
+                        stepVm.IsVisible = showIdCn;
                     else if (stepVm.StepName.Equals(StepEnum.IdPt.GetAttribute<StepTypeAttribute>().Name, StringComparison.OrdinalIgnoreCase))
-                        stepVm.IsVisible = ptV3;
+                        stepVm.IsVisible = showIdPt;
                     else if (stepVm.StepName.Equals(StepEnum.IdCnCn.GetAttribute<StepTypeAttribute>().Name, StringComparison.OrdinalIgnoreCase))
-                        stepVm.IsVisible = cnV2;
+                        stepVm.IsVisible = showIdCnCn;
                     else if (stepVm.StepName.Equals(StepEnum.IdCnPt.GetAttribute<StepTypeAttribute>().Name, StringComparison.OrdinalIgnoreCase))
-                        stepVm.IsVisible = mpV3;
+                        stepVm.IsVisible = showIdCnPt;
                     else
                         stepVm.IsVisible = false;
                 }
@@ -400,19 +400,19 @@ namespace AGATHA_AnalysisSetup
             {
                 // Removes any earlier suitcase entry first, so at most one is in the list.
                 UnloadSuitcaseConfig();
-                var ironConfig = InputSuitcase.GetThresholdConfiguration();
-                if (ironConfig != null)
+                var suitcaseConfig = InputSuitcase.GetThresholdConfiguration();
+                if (suitcaseConfig != null)
                 {
-                    if (ironConfig.Version.Equals("0.0.2", StringComparison.OrdinalIgnoreCase) == true)
+                    if (suitcaseConfig.Version.Equals("0.0.2", StringComparison.OrdinalIgnoreCase) == true)
                     {
-                        ironConfig.Name = string.Empty;
+                        suitcaseConfig.Name = string.Empty;
                         return;
                         //do not add these thresholds, they are not supported
                     }
                     // The reserved name marks this entry so UnloadSuitcaseConfig can find it and
                     // saving under this name is blocked.
-                    ironConfig.Name = SUITCASE_CONFIG_NAME;
-                    ThresholdConfigurations.Add(ironConfig);
+                    suitcaseConfig.Name = SUITCASE_CONFIG_NAME;
+                    ThresholdConfigurations.Add(suitcaseConfig);
                     CurrentThreshold = ThresholdConfigurations.LastOrDefault();
                 }
             }
@@ -420,13 +420,13 @@ namespace AGATHA_AnalysisSetup
 
         public void UnloadSuitcaseConfig()
         {
-            var ironConfig = ThresholdConfigurations.FirstOrDefault(p => p.Name.Equals(SUITCASE_CONFIG_NAME, StringComparison.OrdinalIgnoreCase));
-            if (ironConfig != null)
+            var suitcaseConfig = ThresholdConfigurations.FirstOrDefault(p => p.Name.Equals(SUITCASE_CONFIG_NAME, StringComparison.OrdinalIgnoreCase));
+            if (suitcaseConfig != null)
             {
                 // Read before Remove, so the selection is only replaced when the removed entry was
                 // the one selected.
-                var remove = CurrentThreshold == ironConfig;
-                ThresholdConfigurations.Remove(ironConfig);
+                var remove = CurrentThreshold == suitcaseConfig;
+                ThresholdConfigurations.Remove(suitcaseConfig);
                 if (remove == true)
                 {
                     CurrentThreshold = ThresholdConfigurations.FirstOrDefault(p => p.IsDefault && p.Name.Equals("human", StringComparison.OrdinalIgnoreCase));
@@ -483,7 +483,7 @@ namespace AGATHA_AnalysisSetup
                         {
                             return;
                         }
-                        OnSaveAs(GetCurrentConfig(), filePath);
+                        OnSave(GetCurrentConfig(), filePath);
                         // Records the new file as last used before Reload, so Reload selects it.
                         _configService.SetCurrentProfileSetting("last.threshold.config.file", filePath, _currentArrayType.Property.PackageName);
                         Reload();
@@ -499,7 +499,7 @@ namespace AGATHA_AnalysisSetup
                     }
                     else
                     {
-                        OnSaveAs(GetCurrentConfig(), CurrentThreshold.ConfigPath);
+                        OnSave(GetCurrentConfig(), CurrentThreshold.ConfigPath);
                         foreach (var step in Steps)
                         {
                             foreach (var param in step.Parameters)
@@ -518,7 +518,7 @@ namespace AGATHA_AnalysisSetup
             }
         }
 
-        private void OnSaveAs(ThresholdConfiguration config, string filePath)
+        private void OnSave(ThresholdConfiguration config, string filePath)
         {
             ThresholdConfiguration.Save(config, filePath);
         }
