@@ -22,8 +22,8 @@ namespace AGATHA_AnalysisSetup
         /// Widths of the splitter and threshold columns saved before collapsing, so they can be put
         /// back when the threshold panel is shown again.
         /// </summary>
-        private GridLength _originalLength1 = new GridLength(1, GridUnitType.Auto);
-        private GridLength _originalLength2 = new GridLength(1, GridUnitType.Star);
+        private GridLength _originalSplitterWidth = new GridLength(1, GridUnitType.Auto);
+        private GridLength _originalThresholdWidth = new GridLength(1, GridUnitType.Star);
         private bool _initializing = true;
 
         /// <summary>
@@ -50,8 +50,8 @@ namespace AGATHA_AnalysisSetup
             if (mainGrid?.ColumnDefinitions == null || mainGrid.ColumnDefinitions.Count != 5)
                 return;
 
-            const int col3Index = 3;
-            const int col4Index = 4;
+            const int splitterColumn = 3;
+            const int thresholdColumn = 4;
 
             if (_initializing)
             {
@@ -59,12 +59,12 @@ namespace AGATHA_AnalysisSetup
                 if (!vm.ShowThresholdSettings)
                 {
                     // Save original widths
-                    _originalLength1 = mainGrid.ColumnDefinitions[col3Index].Width;
-                    _originalLength2 = mainGrid.ColumnDefinitions[col4Index].Width;
+                    _originalSplitterWidth = mainGrid.ColumnDefinitions[splitterColumn].Width;
+                    _originalThresholdWidth = mainGrid.ColumnDefinitions[thresholdColumn].Width;
 
                     // Collapse columns
-                    mainGrid.ColumnDefinitions[col3Index].Width = new GridLength(0, GridUnitType.Pixel);
-                    mainGrid.ColumnDefinitions[col4Index].Width = new GridLength(0, GridUnitType.Pixel);
+                    mainGrid.ColumnDefinitions[splitterColumn].Width = new GridLength(0, GridUnitType.Pixel);
+                    mainGrid.ColumnDefinitions[thresholdColumn].Width = new GridLength(0, GridUnitType.Pixel);
                 }
             }
             else if (_prevShowThresholdSettings != vm.ShowThresholdSettings)
@@ -72,17 +72,17 @@ namespace AGATHA_AnalysisSetup
                 if (vm.ShowThresholdSettings)
                 {
                     // Restore
-                    mainGrid.ColumnDefinitions[col3Index].Width = _originalLength1;
-                    mainGrid.ColumnDefinitions[col4Index].Width = _originalLength2;
+                    mainGrid.ColumnDefinitions[splitterColumn].Width = _originalSplitterWidth;
+                    mainGrid.ColumnDefinitions[thresholdColumn].Width = _originalThresholdWidth;
                 }
                 else
                 {
                     // Save and collapse
-                    _originalLength1 = mainGrid.ColumnDefinitions[col3Index].Width;
-                    _originalLength2 = mainGrid.ColumnDefinitions[col4Index].Width;
+                    _originalSplitterWidth = mainGrid.ColumnDefinitions[splitterColumn].Width;
+                    _originalThresholdWidth = mainGrid.ColumnDefinitions[thresholdColumn].Width;
 
-                    mainGrid.ColumnDefinitions[col3Index].Width = new GridLength(0, GridUnitType.Pixel);
-                    mainGrid.ColumnDefinitions[col4Index].Width = new GridLength(0, GridUnitType.Pixel);
+                    mainGrid.ColumnDefinitions[splitterColumn].Width = new GridLength(0, GridUnitType.Pixel);
+                    mainGrid.ColumnDefinitions[thresholdColumn].Width = new GridLength(0, GridUnitType.Pixel);
                 }
             }
 
