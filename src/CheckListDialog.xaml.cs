@@ -31,11 +31,11 @@ namespace AGATHA_AnalysisSetup
 				// CurrentValue holds comma-separated names. Entries are trimmed and blanks
 				// skipped. Names not in the list are ignored, and matching is exact and
 				// case-sensitive.
-				var steps = _checkListVM.CurrentValue.Split(new char[] { ','});
+				var names = _checkListVM.CurrentValue.Split(new char[] { ','});
 
-				foreach (string step in steps)
+				foreach (string name in names)
 				{
-					var selectedValue = step.Trim();
+					var selectedValue = name.Trim();
 
 					if (!string.IsNullOrEmpty(selectedValue))
 					{
