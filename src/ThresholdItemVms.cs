@@ -111,15 +111,15 @@ namespace AGATHA_AnalysisSetup
         {
             // Single and multi must match exactly, ignoring case. Any DataType starting with
             // "list-all" is accepted. Any other type throws.
-            if (threshold.DataType.Equals($"list-single", StringComparison.OrdinalIgnoreCase))
+            if (threshold.DataType.Equals("list-single", StringComparison.OrdinalIgnoreCase))
             {
                 ThresholdType = ThresholdTypeEnum.ListSingle;
             }
-            else if (threshold.DataType.Equals($"list-multi", StringComparison.OrdinalIgnoreCase))
+            else if (threshold.DataType.Equals("list-multi", StringComparison.OrdinalIgnoreCase))
             {
                 ThresholdType = ThresholdTypeEnum.ListMultiple;
             }
-            else if (threshold.DataType.StartsWith($"list-all", StringComparison.OrdinalIgnoreCase))
+            else if (threshold.DataType.StartsWith("list-all", StringComparison.OrdinalIgnoreCase))
             {
                 ThresholdType = ThresholdTypeEnum.ListAll;
             }
